@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Transitions;
 using System.Management;
 using System.Diagnostics;
 using System.Security.Principal;
