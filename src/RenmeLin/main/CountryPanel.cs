@@ -265,9 +265,9 @@ namespace RenmeLin.main {
                 Label label = this.GetCountryLabel(i);
                 PictureBox box = this.GetCountryLine(i);
                 label.Text = this.GetCountryName(i);
-                // Entries after the third are aligned left and the first three are aligned right,
+                // Slots 3 to 5 on the right of the knob are aligned left and slots 0 to 2 aligned right,
                 // so text faces away from the knob.
-                if ((i > 2)) {
+                if ((num > 2)) {
                     label.TextAlign = ContentAlignment.MiddleLeft;
                 }
                 else {
