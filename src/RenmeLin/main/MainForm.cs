@@ -20,10 +20,10 @@ namespace RenmeLin.main {
         private PictureBox countryKnob = new PictureBox();
         private PictureBox[] countryLines = new PictureBox[6];
         private Label[] countryLabels = new Label[6];
-        private Label lblStatus = new Label();
-        private Label lblData = new Label();
-        private Label lblRegMessage = new Label();
-        private Label lblTwitter = new Label();
+        private Label lblStatus;
+        private Label lblData;
+        private Label lblRegMessage;
+        private Label lblTwitter;
         private Panel graph = new Panel();
         private List<int> graphPoints = new List<int>();
 
