@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using App.Properties;
 using Xunit;
 
@@ -27,9 +28,16 @@ public class TunnelTests
     {
         Ui.SignIn("alice");
         int port = Ui.Field<int>(BridgeClient.GetInstance(), "port");
+        StringWriter console = new StringWriter();
+        TextWriter stdout = Console.Out;
+        Console.SetOut(TextWriter.Synchronized(console));
 
         Ui.Connect();
 
+        // Five start commands and the two credential lines are sent; the password never shows.
+        Assert.True(Ui.Until(() => console.ToString().Split('\n').Count(l => l.StartsWith("SENDED")) >= 7));
+        Console.SetOut(stdout);
+        Assert.DoesNotContain("secret", console.ToString());
         Assert.Equal(port + 1, Ui.Field<int>(BridgeClient.GetInstance(), "port"));
         Ui.Power(false);
     }

@@ -1,7 +1,8 @@
 // Stand-in for the tunnel helper Renmelin_LinqNet.exe that BridgeClient starts. It builds no tunnel:
 // it listens on 127.0.0.1 at the port named in its argument text, asks the client for credentials,
 // reports the session started once it has them, relays the lines of its own standard input to the
-// client, logs what the client sends to stderr, and exits when the client closes the link.
+// client, logs what the client sends to stderr (the password hidden), and exits when the client
+// closes the link.
 using System;
 using System.IO;
 using System.Net;
@@ -46,9 +47,10 @@ namespace TunnelHelper
             string line;
             while ((line = reader.ReadLine()) != null)
             {
-                Console.Error.WriteLine("[helper] " + line);
+                bool isPassword = line.StartsWith(StringTable.Get(37578));
+                Console.Error.WriteLine("[helper] " + (isPassword ? StringTable.Get(37578) + "(hidden)" : line));
                 hasUser |= line.StartsWith(StringTable.Get(37543));
-                hasPassword |= line.StartsWith(StringTable.Get(37578));
+                hasPassword |= isPassword;
                 if (hasUser && hasPassword)
                 {
                     hasUser = hasPassword = false;

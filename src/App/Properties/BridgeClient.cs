@@ -159,7 +159,7 @@ namespace App.Properties
 		// Kills any helper left from an earlier run and drops commands queued for it before a new
 		// one is started.
 		ShellUtils.KillProcessByName(processName);
-		recvData.Clear();
+		lock (mObject) recvData.Clear();
 		
 		RunBinFile ();
 		
@@ -215,8 +215,10 @@ namespace App.Properties
 			bool result = midTcpProcess.Start();
 			
 			// Blocks until the helper writes its first output line or closes its output, so
-			// ThreadTask does not try to connect before the helper has printed anything.
+			// ThreadTask does not try to connect before the helper has printed anything. The rest
+			// of its output is drained in the background so the helper never blocks on a full pipe.
 			string outputText = midTcpProcess.StandardOutput.ReadLine();
+			midTcpProcess.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
 			
 			Logger.Write("RESULT : " + outputText);
 			
@@ -403,7 +405,7 @@ namespace App.Properties
 			// the queue.
 			WriteToServer (msg);
 
-			System.Console.WriteLine ("SENDED :: " + msg);
+			System.Console.WriteLine ("SENDED :: (command hidden)");
 			// Leaves at least 200 ms between sends.
 			Thread.Sleep(200);
 		}
