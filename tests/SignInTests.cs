@@ -19,7 +19,7 @@ public class SignInTests
         Ui.Feed("EVENT_{39684}");
         Ui.SignIn("alice");
 
-        Assert.Equal("{25657}", Ui.Text("lblStatus"));
+        Assert.Equal("{25725}", Ui.Text("lblStatus"));
         Assert.Equal("5 GB", Ui.Text("lblData"));
         Assert.Equal("Welcome alice: 5 GB a month on the free plan.", Ui.Text("lblRegMessage"));
         Label[] labels = Ui.Form.getCountryLabels();

@@ -103,8 +103,10 @@ public class TunnelTests
 
         Assert.Equal(data, Ui.Text("lblData"));
         Assert.Equal(points, GraphPoints());
-        Assert.Equal(last, LastTraffic());
         Assert.Contains("{25340}System.FormatException", Ui.Log());
+        // The ignored spike still becomes the baseline, so the next ordinary count is shown.
+        Ui.Feed("{39282}:" + (last + 1900001) + ",2000");
+        Assert.Equal(points + 1, GraphPoints());
 
         bool raised = false;
         VpnMonitor.VpnStatusHandler listener = delegate { raised = true; };
@@ -121,8 +123,8 @@ public class TunnelTests
     public void TunnelEventsSetTheStatusInUpdateStatusOrder()
     {
         Ui.Feed("EVENT_{39684}");
-        string[] events = { "{39516}", "{39525}", "{39534}", "{39665}", "{39516}", "{39684}" };
-        string[] shown = { "{25785}", "{25806}", "{25835}", "{25766}", "{25766}", "{17871}" };
+        string[] events = { "{39516}", "{39525}", "{39534}", "{39665}", "{39516}", "{39684}", "{39516}", "{39525}", "{39516}" };
+        string[] shown = { "{25785}", "{25806}", "{25835}", "{25766}", "{25766}", "{17871}", "{25785}", "{25806}", "{25785}" };
         for (int i = 0; i < events.Length; i++)
         {
             Ui.Feed("EVENT_" + events[i]);

@@ -136,6 +136,7 @@ namespace App.Properties
                 if (((traffic - lastTraffic) / 1000) > 1900)
                 {
                     Console.WriteLine(StringTable.Get(25279));    
+                    lastTraffic = traffic;
                     return;
                 }
 
@@ -188,6 +189,7 @@ namespace App.Properties
             if (IsDataLimited())
             {
                 limitedReady = true;
+                UpdateStatus();
                 ShowRemainingData();
             }
             else
@@ -213,6 +215,7 @@ namespace App.Properties
             Logger.Log(
                 StringTable.Get(25441));
             paused = true;
+            resumed = false;
             UpdateStatus();
 
         }
@@ -222,6 +225,7 @@ namespace App.Properties
             Logger.Log(
                 StringTable.Get(25464));
             resumed = true;
+            paused = false;
             UpdateStatus();
         }
         private void HandleStop(object sender, 
