@@ -161,9 +161,9 @@ namespace RenmeLin.vpn
         }
 
         /// <summary>
-        /// Returns the result of DriverProbe.IsAdmin, and enableDevices uses it to pick ncpaWow64
-        /// over ncpa. The four-argument call replaces the first result. If it throws, the result of
-        /// the no-argument call is kept.
+        /// Returns whether the operating system is 64-bit, and enableDevices uses it to pick
+        /// ncpaWow64 over ncpa. The admin checks before it are only printed: the four-argument call
+        /// replaces the first result, and if it throws, the result of the no-argument call is kept.
         /// </summary>
         public static bool is64bit()
         {
@@ -178,7 +178,7 @@ namespace RenmeLin.vpn
             {
                 System.Console.WriteLine("invalid arguments supplied to function. {0}", ex.Message);
             }
-            if (success)
+            if (Environment.Is64BitOperatingSystem)
                 return true;
             else
                 return false;
@@ -233,8 +233,10 @@ namespace RenmeLin.vpn
 
                 Logger.Log("wrote to output a bunch of stuff");
 
-                // The wait must come before deviceExists, or the listing could run before the
+                // The output is read to its end first, so the installer never blocks on a full
+                // pipe. The wait must come before deviceExists, or the listing could run before the
                 // install has created any adapter.
+                p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
                 if (!deviceExists())
                 {
@@ -320,13 +322,14 @@ namespace RenmeLin.vpn
         private void btnOk_Click(object sender, EventArgs e)
         {
             lblRenmelin.Hide();
-            // The form switches to its waiting state before the blocking install starts, and both
-            // buttons are hidden while it runs.
+            // The form switches to its waiting state, painted before the blocking install starts,
+            // and both buttons are hidden while it runs.
             lblPleaseWait.Show();
             lblComplete.Hide();
 
             btnOk.Hide();
             btnCancel.Hide();
+            Application.DoEvents();
             addTapDevices();
         }
 
