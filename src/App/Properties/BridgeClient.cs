@@ -14,7 +14,7 @@ namespace App.Properties
 	private StreamReader reader;
 	private StreamWriter writer;
 	private Thread readThread;
-	private Thread readThread2;
+	private Thread sendThread;
 	private bool isConnected;
 
 	string processName = StringTable.Get(40324);
@@ -23,7 +23,7 @@ namespace App.Properties
 
 	private string lastMessage = "";
 
-	private List<string> recvData = new List<string>();
+	private List<string> commandQueue = new List<string>();
 	private List<string> sendData = new List<string>();
 
 	private BridgeClient()
@@ -31,7 +31,7 @@ namespace App.Properties
 	}
 
 	private static BridgeClient instance = null;
-	private static System.Object mObject = new System.Object ();
+	private static System.Object queueLock = new System.Object ();
 
 	void sigInitCallback ()
 	{
@@ -159,7 +159,7 @@ namespace App.Properties
 		// Kills any helper left from an earlier run and drops commands queued for it before a new
 		// one is started.
 		ShellUtils.KillProcessByName(processName);
-		lock (mObject) recvData.Clear();
+		lock (queueLock) commandQueue.Clear();
 		
 		RunBinFile ();
 		
@@ -169,10 +169,10 @@ namespace App.Properties
 		ConnectToServer ();
 		Thread.Sleep(1000);
 		
-		readThread2 = new Thread(new ThreadStart(ProcessQueueLoop));
-		readThread2.Name = StringTable.Get(37688);
-		readThread2.IsBackground = true;
-		readThread2.Start();
+		sendThread = new Thread(new ThreadStart(ProcessQueueLoop));
+		sendThread.Name = StringTable.Get(37688);
+		sendThread.IsBackground = true;
+		sendThread.Start();
 		Thread.Sleep(1000);
 		
 		QueueCommand (StringTable.Get(37749));
@@ -199,20 +199,20 @@ namespace App.Properties
 			// after this.
 			port++;
 			
-			string aa = AppSession.Instance().GetHost();
+			string targetHost = AppSession.Instance().GetHost();
 			string id = AppSession.Instance().GetMyID();
 			
 			Logger.Write(StringTable.Get(37881) + port);
-			Logger.Write(StringTable.Get(37936) + aa + StringTable.Get(37967) + AppSession.Instance().GetEXEName());
+			Logger.Write(StringTable.Get(37936) + targetHost + StringTable.Get(37967) + AppSession.Instance().GetEXEName());
 			
-			midTcpProcess.StartInfo.Arguments = StringTable.Get(37982) + id + StringTable.Get(38037) + aa + StringTable.Get(37527) + AppSession.Instance().GetEXEName() + StringTable.Get(38058) + port + StringTable.Get(38444);
+			midTcpProcess.StartInfo.Arguments = StringTable.Get(37982) + id + StringTable.Get(38037) + targetHost + StringTable.Get(37527) + AppSession.Instance().GetEXEName() + StringTable.Get(38058) + port + StringTable.Get(38444);
 			
 			midTcpProcess.StartInfo.FileName = "Renmelin_LinqNet.exe"; 
 			midTcpProcess.StartInfo.UseShellExecute=false;
 			
             midTcpProcess.StartInfo.RedirectStandardOutput = true;
 			
-			bool result = midTcpProcess.Start();
+			midTcpProcess.Start();
 			
 			// Blocks until the helper writes its first output line or closes its output, so
 			// ThreadTask does not try to connect before the helper has printed anything. The rest
@@ -387,12 +387,12 @@ namespace App.Properties
 
 	public void QueueCommand (string message)
 	{
-		lock (mObject)
+		lock (queueLock)
 		{
-			recvData.Add (message);
-			Console.WriteLine (StringTable.Get(39726) + recvData.Count);
+			commandQueue.Add (message);
+			Console.WriteLine (StringTable.Get(39726) + commandQueue.Count);
 			// Wakes one thread waiting in DequeueCommand.
-			Monitor.Pulse (mObject);
+			Monitor.Pulse (queueLock);
 		}
 	}
 
@@ -417,15 +417,15 @@ namespace App.Properties
 	/// </summary>
 	public string DequeueCommand ()
 	{
-		lock (mObject)
+		lock (queueLock)
 		{
-			while (recvData.Count == 0)
+			while (commandQueue.Count == 0)
 			{
 				Console.WriteLine (StringTable.Get(39840));
-				Monitor.Wait (mObject);
+				Monitor.Wait (queueLock);
 			}
-			string msg = recvData[0];
-			recvData.RemoveAt (0);
+			string msg = commandQueue[0];
+			commandQueue.RemoveAt (0);
 			return msg;
 		}
 	}
@@ -484,13 +484,13 @@ namespace App.Properties
 				
 			}
 			
-			// When Disconnect is reached from ReadData, readThread2 is a different thread and gets
+			// When Disconnect is reached from ReadData, sendThread is a different thread and gets
 			// aborted, so the send loop stops until ThreadTask starts a new one.
-			if(readThread2 != null)
+			if(sendThread != null)
 			{
-				if(!Thread.CurrentThread.Equals(readThread2))
+				if(!Thread.CurrentThread.Equals(sendThread))
 				{
-					readThread2.Abort();
+					sendThread.Abort();
 				}
 				
 			}
