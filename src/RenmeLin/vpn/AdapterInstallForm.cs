@@ -13,7 +13,7 @@ namespace RenmeLin.vpn
     public class AdapterInstallForm : Form
     {
         private IContainer components;
-        private Label lblRenmelin;
+        private Label lblDescription;
         private Label lblPleaseWait;
         private Label lblComplete;
         private Button btnOk;
@@ -38,7 +38,7 @@ namespace RenmeLin.vpn
             this.MinimumSize = new Size(513, 398);
 
 
-            lblRenmelin.Show();
+            lblDescription.Show();
             lblPleaseWait.Hide();
             lblComplete.Hide();
 
@@ -65,7 +65,7 @@ namespace RenmeLin.vpn
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AdapterInstallForm));
-            this.lblRenmelin = new System.Windows.Forms.Label();
+            this.lblDescription = new System.Windows.Forms.Label();
             this.lblPleaseWait = new System.Windows.Forms.Label();
             this.lblComplete = new System.Windows.Forms.Label();
             this.btnOk = new System.Windows.Forms.Button();
@@ -73,16 +73,16 @@ namespace RenmeLin.vpn
             this.lblRenmeLin = new System.Windows.Forms.Label();
             this.SuspendLayout();
             // 
-            // lblRenmelin
+            // lblDescription
             // 
-            this.lblRenmelin.BackColor = System.Drawing.Color.Transparent;
-            this.lblRenmelin.Font = new System.Drawing.Font("Microsoft YaHei", 9.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.lblRenmelin.ForeColor = System.Drawing.Color.White;
-            this.lblRenmelin.Location = new System.Drawing.Point(114, 100);
-            this.lblRenmelin.Name = "lblRenmelin";
-            this.lblRenmelin.Size = new System.Drawing.Size(309, 85);
-            this.lblRenmelin.TabIndex = 0;
-            this.lblRenmelin.Text = "For VPN performance you must give RenmeLin network permission to install 8 high-perfo" +
+            this.lblDescription.BackColor = System.Drawing.Color.Transparent;
+            this.lblDescription.Font = new System.Drawing.Font("Microsoft YaHei", 9.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.lblDescription.ForeColor = System.Drawing.Color.White;
+            this.lblDescription.Location = new System.Drawing.Point(114, 100);
+            this.lblDescription.Name = "lblDescription";
+            this.lblDescription.Size = new System.Drawing.Size(309, 85);
+            this.lblDescription.TabIndex = 0;
+            this.lblDescription.Text = "For VPN performance you must give RenmeLin network permission to install 8 high-perfo" +
     "rmance tap network devices; we create one for each cpu core. ";
             // 
             // lblPleaseWait
@@ -151,7 +151,7 @@ namespace RenmeLin.vpn
             this.Controls.Add(this.btnOk);
             this.Controls.Add(this.lblComplete);
             this.Controls.Add(this.lblPleaseWait);
-            this.Controls.Add(this.lblRenmelin);
+            this.Controls.Add(this.lblDescription);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "AdapterInstallForm";
             this.Text = "Install High-Performance Adapters";
@@ -229,7 +229,7 @@ namespace RenmeLin.vpn
                 p.StartInfo.Arguments = "install --nowait --nodebug --lurch " + args + " debug";
                 p.StartInfo.FileName = fn;
 
-                bool started = p.Start();
+                p.Start();
 
                 Logger.Log("wrote to output a bunch of stuff");
 
@@ -241,12 +241,12 @@ namespace RenmeLin.vpn
                 if (!deviceExists())
                 {
                     Logger.Log("device doesn't exist error!");
-                    DialogResult res = MessageBox.Show(Localizer.Resources.FIX_DEVICES_ERROR,
+                    MessageBox.Show(Localizer.Resources.FIX_DEVICES_ERROR,
                         Localizer.Resources.UI_TITLE_MESSAGEBOX,
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Error);
                 }
-                lblRenmelin.Hide();
+                lblDescription.Hide();
                 lblPleaseWait.Hide();
                 lblComplete.Show();
                 btnOk.Hide();
@@ -274,7 +274,7 @@ namespace RenmeLin.vpn
             p.EnableRaisingEvents = true;
             p.StartInfo.Arguments = "listtaps";
             p.StartInfo.FileName = ConfigurationManager.tbGuiCliCommand;
-            bool started = p.Start();
+            p.Start();
             // Reading to the end blocks until the tool closes its output, so the whole listing is
             // parsed.
             string output = p.StandardOutput.ReadToEnd();
@@ -321,7 +321,7 @@ namespace RenmeLin.vpn
 
         private void btnOk_Click(object sender, EventArgs e)
         {
-            lblRenmelin.Hide();
+            lblDescription.Hide();
             // The form switches to its waiting state, painted before the blocking install starts,
             // and both buttons are hidden while it runs.
             lblPleaseWait.Show();
@@ -349,7 +349,7 @@ namespace RenmeLin.vpn
             p.EnableRaisingEvents = true;
             p.StartInfo.Arguments = args;
             p.StartInfo.FileName = executable;
-            bool started = p.Start();
+            p.Start();
             string output = p.StandardOutput.ReadToEnd();
             Logger.Log("output cmd: " + output);
         }
