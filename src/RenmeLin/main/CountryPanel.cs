@@ -34,7 +34,7 @@ namespace RenmeLin.main {
         /// dialImages.
         /// </summary>
         static CountryPanel() {
-            string[][] array = new string[6][] {
+            defaultCountries = new string[6][] {
                     new string[] {
                             StringTable.Get(23908),
                             StringTable.Get(16763)},
@@ -53,7 +53,6 @@ namespace RenmeLin.main {
                     new string[] {
                             "",
                             ""}};
-            defaultCountries = array;
             countries = ((string[][])(defaultCountries.Clone()));
         }
         
@@ -161,12 +160,12 @@ namespace RenmeLin.main {
         
         private int CountryCount() {
             int count = 0;
-            int num = 0;
-            while ((num < countries.GetLength(0))) {
-                if ((countries[num][0].Length > 0)) {
+            int slot = 0;
+            while ((slot < countries.GetLength(0))) {
+                if ((countries[slot][0].Length > 0)) {
                     count = (count + 1);
                 }
-                num = (num + 1);
+                slot = (slot + 1);
             }
             return count;
         }
@@ -212,17 +211,17 @@ namespace RenmeLin.main {
         /// </summary>
         private int GetSlotIndex(int index) {
             int count = 0;
-            int num = 0;
-            while ((num < countries.GetLength(0))) {
-                if ((countries[num][0].Length > 0)) {
+            int slot = 0;
+            while ((slot < countries.GetLength(0))) {
+                if ((countries[slot][0].Length > 0)) {
                     if ((count == index)) {
-                        return num;
+                        return slot;
                     }
                 }
-                if ((countries[num][0].Length > 0)) {
+                if ((countries[slot][0].Length > 0)) {
                     count = (count + 1);
                 }
-                num = (num + 1);
+                slot = (slot + 1);
             }
             return -1;
         }
@@ -261,19 +260,19 @@ namespace RenmeLin.main {
         private void ShowCountries(string[][] countryList) {
             int i = 0;
             while ((i < this.CountryCount())) {
-                int num = this.GetSlotIndex(i);
+                int slot = this.GetSlotIndex(i);
                 Label label = this.GetCountryLabel(i);
                 PictureBox box = this.GetCountryLine(i);
                 label.Text = this.GetCountryName(i);
                 // Slots 3 to 5 on the right of the knob are aligned left and slots 0 to 2 aligned right,
                 // so text faces away from the knob.
-                if ((num > 2)) {
+                if ((slot > 2)) {
                     label.TextAlign = ContentAlignment.MiddleLeft;
                 }
                 else {
                     label.TextAlign = ContentAlignment.MiddleRight;
                 }
-                if ((countries[num][0].Length > 0)) {
+                if ((countries[slot][0].Length > 0)) {
                     label.Visible = true;
                     box.Visible = true;
                 }
