@@ -36,7 +36,7 @@ public class CountryDialTests
                 Ui.Call(knob, "OnClick", System.EventArgs.Empty);
                 shade = ((Bitmap)knob.Image).GetPixel(0, 0).R;
             });
-            Assert.Equal(codes[i], AppSession.Instance().NextNumberCountryCode());
+            Assert.Equal(codes[i], AppSession.Instance().GetSelectedCountryCode());
             Assert.Equal(shades[i], shade);
         }
     }
@@ -49,7 +49,7 @@ public class CountryDialTests
         Assert.Equal(new[] { "Netherlands", "Sweden", "Spain", "Italy", "Norway", "Ireland" }, labels.Select(l => l.Text));
 
         Panel().setCountryToCode("ZZ");
-        Assert.Equal("NL", AppSession.Instance().NextNumberCountryCode());
+        Assert.Equal("NL", AppSession.Instance().GetSelectedCountryCode());
 
         Ui.Do(() => labels[0].Text = "unchanged");
         Ui.SignIn("carol");

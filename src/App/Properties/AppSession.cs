@@ -109,12 +109,12 @@ namespace App.Properties
             return Path.GetFileName(typeof(AppSession).Assembly.Location);
         }
 
-        public string NextNumberCountryCode()
+        public string GetSelectedCountryCode()
         {
             return countryCode;
         }
 
-        public void NextNumberCountryCodeSet(string code)
+        public void SetSelectedCountryCode(string code)
         {
             countryCode = code;
         }

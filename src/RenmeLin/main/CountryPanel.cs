@@ -94,7 +94,7 @@ namespace RenmeLin.main {
                 this.Invoke(method);
                 // Reselects the session's stored code after a redraw so the knob image matches the
                 // new slot layout.
-                this.setCountryToCode(AppSession.Instance().NextNumberCountryCode());
+                this.setCountryToCode(AppSession.Instance().GetSelectedCountryCode());
             }
         }
         
@@ -244,7 +244,7 @@ namespace RenmeLin.main {
             Logger.printOut((StringTable.Get(23781) + countryIndex));
             Logger.printOut((StringTable.Get(23834) + (this.GetCountryName(countryIndex) + (StringTable.Get(23869) + this.GetCountryCode(countryIndex)))));
             countryKnob.Image = this.GetDialImage(countryIndex);
-            AppSession.Instance().NextNumberCountryCodeSet(this.GetCountryCode(countryIndex));
+            AppSession.Instance().SetSelectedCountryCode(this.GetCountryCode(countryIndex));
         }
         
         private void OnKnobClick(object sender, EventArgs e) {
