@@ -73,15 +73,11 @@ namespace RenmeLin.response {
         public string getVpnProtocol() { return vpnProtocol; }
         public void setVpnProtocol(string vpnProtocol) { this.vpnProtocol = vpnProtocol; }
 
-        /// <summary>
-        /// The setter writes the literal "1", so it must stay equal to EMAIL_CONFIRMED_TRUE or a
-        /// confirmed address reads as unconfirmed.
-        /// </summary>
         public bool getEmailConfirmed() {
             return emailConfirmed == EMAIL_CONFIRMED_TRUE;
         }
         public void setEmailConfirmed(bool b) {
-            if(b) { emailConfirmed = "1"; } else { emailConfirmed = "0"; }
+            if(b) { emailConfirmed = EMAIL_CONFIRMED_TRUE; } else { emailConfirmed = "0"; }
         }
 
         public string getEmailResendLink() { return emailResendLink; }
@@ -102,7 +98,7 @@ namespace RenmeLin.response {
         /// promotion can be done while the icon is hidden.
         /// </summary>
         public bool hasDoneFacebookPromo() {
-            if(facebookPromo == "1") { return true; } return false;
+            if(facebookPromo == FACEBOOK_PROMO_TRUE) { return true; } return false;
         }
 
         public void setFacebookPromo(string facebookPromo) { this.facebookPromo = facebookPromo; }
@@ -126,7 +122,7 @@ namespace RenmeLin.response {
         /// This shares twitterPromo with getTwitterPromo and both setTwitterPromo overloads.
         /// </summary>
         public bool hasTweeted() {
-            if(twitterPromo == "1") { return true; } else { return false; }
+            if(twitterPromo == TWITTER_PROMO_TRUE) { return true; } else { return false; }
         }
 
         /// <summary>
